@@ -187,8 +187,6 @@ namespace CLauncherWPF
                 {
                     MList.Items.Add(file.title);
                 }
-                // defaultindex counts skipped XML entries too, so it can point past the last row;
-                // then nothing is selected and Launch falls back to files[defaultindex].
                 MList.SelectedIndex = campaign.defaultindex;
             }
             else

@@ -139,7 +139,7 @@ namespace CLauncherWPF
             XmlNodeList nodeList = Doc.SelectSingleNode("/campaign/files").SelectNodes("file");
             this.files = new List<CampaignFile>();
             // A file entry is kept only when it has both a src attribute and text; entries missing
-            // either are skipped, yet still count toward defaultindex below.
+            // either are skipped and do not count toward defaultindex below.
             foreach (XmlNode node in nodeList)
             {
                 string nodesrc = this.readNodeAttrib(node, "src");
@@ -148,11 +148,9 @@ namespace CLauncherWPF
                 {
                     this.files.Add(new CampaignFile(nodesrc, nodetext));
                 }
-                // Only the first file marked default="true" (any letter case) counts. The counter
-                // advances per node, not per kept entry, so skipped entries before the default
-                // shift it: with nodes [bad, a, b default] defaultindex is 2 but files holds only
-                // a and b.
-                if (foundDefault == false)
+                // Only the first kept file marked default="true" (any letter case) counts. The
+                // counter advances per kept entry, so defaultindex is that entry's place in files.
+                if (foundDefault == false && nodesrc != "" && nodetext != "")
                 {
                     if (this.readNodeAttrib(node, "default").ToLower() == "true")
                     {
@@ -161,7 +159,7 @@ namespace CLauncherWPF
                     }
                     else
                     {
-                        // When no node is marked default the counter keeps growing, but
+                        // When no entry is marked default the counter keeps growing, but
                         // defaultindex stays 0.
                         u++;
                     }
