@@ -67,11 +67,12 @@ namespace CLauncherWPF
                 MessageBox.Show("Error while locating SC2 folder", "Error 2", MessageBoxButton.OK, MessageBoxImage.Stop);
                 Application.Current.Shutdown();
             }
+            SC2.Close();
         }
         /// <summary>
         /// Every campaign.xml below the maps folder is loaded and sorted by title; the first one is
-        /// then selected, which triggers SelectionChanged and shows it. A malformed file throws out
-        /// of the Campaign constructor and stops the scan.
+        /// then selected, which triggers SelectionChanged and shows it. A malformed file is skipped;
+        /// when every file is skipped the blank page is shown.
         /// </summary>
         private void Scan()
         {
@@ -82,7 +83,14 @@ namespace CLauncherWPF
                 campaigns.Clear();
                 foreach (string file in files)
                 {
-                    campaigns.Add(new Campaign(file));
+                    try
+                    {
+                        campaigns.Add(new Campaign(file));
+                    }
+                    catch (Exception)
+                    {
+                        // A malformed campaign.xml is left out so the others still load.
+                    }
                 }
                 // String.Compare uses the current culture, so the list order can vary between
                 // machines.
@@ -96,6 +104,10 @@ namespace CLauncherWPF
                     ACampaigns.Items.Add(campaign.title);
                 }
                 ACampaigns.SelectedIndex = 0;
+                if (campaigns.Count == 0)
+                {
+                    ShowBlank();
+                }
             }
             else
             {
