@@ -48,8 +48,7 @@ namespace CLauncherWPF
         /// </summary>
         private void ReadReg()
         {
-            RegistryKey LocalMachine64 = Microsoft.Win32.Registry.LocalMachine;
-            RegistryKey SC2 = LocalMachine64.OpenSubKey(@"SOFTWARE\Blizzard Entertainment\StarCraft II Retail");
+            RegistryKey SC2 = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Blizzard Entertainment\StarCraft II Retail");
             if (SC2 == null)
             {
                 MessageBox.Show("Error locating SC2 folder", "Error 1", MessageBoxButton.OK, MessageBoxImage.Stop);
