@@ -134,7 +134,7 @@ namespace CLauncherWPF
             this.defaultindex = 0;
 
             bool foundDefault = false;
-            ushort u = 0;
+            ushort fileindex = 0;
             // load file list
             XmlNodeList nodeList = Doc.SelectSingleNode("/campaign/files").SelectNodes("file");
             this.files = new List<CampaignFile>();
@@ -154,14 +154,14 @@ namespace CLauncherWPF
                 {
                     if (this.readNodeAttrib(node, "default").ToLower() == "true")
                     {
-                        this.defaultindex = u;
+                        this.defaultindex = fileindex;
                         foundDefault = true;
                     }
                     else
                     {
                         // When no entry is marked default the counter keeps growing, but
                         // defaultindex stays 0.
-                        u++;
+                        fileindex++;
                     }
                 }
             }
@@ -231,9 +231,9 @@ namespace CLauncherWPF
         {
             public string src;
             public string title;
-            public CampaignFile(string name, string title)
+            public CampaignFile(string src, string title)
             {
-                this.src = name;
+                this.src = src;
                 this.title = title;
             }
         }
